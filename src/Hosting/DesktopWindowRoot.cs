@@ -75,7 +75,7 @@ internal sealed class DesktopWindowRoot : ComponentBase, IDisposable
         if (Seat.Window is { } registered
             && Services.GetService<DesktopWindowSizes>() is { } sizes)
         {
-            sizes.Shows(registered.Id, Navigation.ToBaseRelativePath(address));
+            sizes.Shows(registered.Id, "/" + Navigation.ToBaseRelativePath(address));
         }
     }
 
