@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using Jalronor.Sdk.Desktop.Lifetime;
 using Jalronor.Sdk.Desktop.Maui.DependencyInjection;
 using Jalronor.Sdk.Desktop.Maui.Hosting;
 using Microsoft.Extensions.DependencyInjection;
@@ -87,7 +88,7 @@ internal sealed class HostedApp : IDisposable
 
     public void Await(Task task) => Await(task.ContinueWith(done => { done.GetAwaiter().GetResult(); return true; }, TaskScheduler.Default));
 
-    public void Dispose() => Get<Jalronor.Sdk.Desktop.Lifetime.DesktopMainThreadWatch>().StopAsync(default);
+    public void Dispose() => Get<DesktopMainThreadWatch>().StopAsync(default);
 
     private sealed class QueueLogger : ILoggerProvider, ILogger
     {
@@ -105,4 +106,12 @@ internal sealed class HostedApp : IDisposable
         {
         }
     }
+}
+
+/// <summary>A main thread that runs what is posted at once, on the poster's thread.</summary>
+internal sealed class InlineMainThread : IDesktopMainThread
+{
+    public bool IsCurrent => true;
+
+    public void Post(Action action) => action();
 }
