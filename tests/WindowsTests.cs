@@ -44,9 +44,11 @@ public sealed class WindowsTests
         using (var app = HostedApp.Start())
         {
             folder = app.Folder;
-            app.RunFor(500);
+            DesktopWindowBounds? settled = null;
+            app.Get<IDesktopWindows>().BoundsChanged += (_, bounds) => settled = bounds;
+            app.RunUntil(() => settled is not null);
             WindowsHost.PlaceAsUser(app.Windows[0], 1500, 900, 500, 300);
-            app.RunFor(500);
+            app.RunUntil(() => settled!.Width == 500);
             app.Get<IDesktopLifetime>().Quit();
             app.RunUntil(() => app.Host.Quitted);
         }
