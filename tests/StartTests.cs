@@ -1,9 +1,7 @@
-using System.Collections.Concurrent;
 using System.Globalization;
 using Jalronor.Sdk.Desktop.Lifetime;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Microsoft.Maui.ApplicationModel;
 using Xunit;
@@ -42,35 +40,14 @@ public sealed class StartTests
     [Fact]
     public void AStuckMainThreadIsWarnedOfAndItsRecoveryTold()
     {
-        using var app = HostedApp.Start();
-        var held = new HeldMainThread();
-        var watch = new DesktopMainThreadWatch(held, Options.Create(new DesktopMainThreadWatchOptions { Threshold = TimeSpan.FromMilliseconds(100) }),
-            app.Get<ILogger<DesktopMainThreadWatch>>());
+        using var app = HostedApp.Start(builder =>
+            builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?> { ["DesktopMainThreadWatch:Threshold"] = "00:00:00.2" }));
         HostedApp.Logged.Clear();
 
-        watch.StartAsync(default);
-        Assert.True(SpinWait.SpinUntil(() => HostedApp.Logged.Any(line => line.StartsWith("Warning: Main thread: no answer")), 5000));
-        held.Answer();
-        Assert.True(SpinWait.SpinUntil(() => HostedApp.Logged.Any(line => line.Contains("answered again")), 5000));
-        watch.StopAsync(default);
-    }
+        app.Host.Post(() => Thread.Sleep(800));
+        app.RunUntil(() => HostedApp.Logged.Any(line => line.Contains("answered again")));
 
-    /// <summary>A main thread that holds what is posted until it is told to answer.</summary>
-    private sealed class HeldMainThread : IDesktopMainThread
-    {
-        private readonly ConcurrentQueue<Action> _posted = new();
-
-        public bool IsCurrent => false;
-
-        public void Post(Action action) => _posted.Enqueue(action);
-
-        public void Answer()
-        {
-            while (_posted.TryDequeue(out var action))
-            {
-                action();
-            }
-        }
+        Assert.Contains(HostedApp.Logged, line => line.StartsWith("Warning: Main thread: no answer for 200 ms"));
     }
 
     private sealed class Work(TaskCompletionSource ran) : IDesktopStartupWork

@@ -26,6 +26,8 @@ public sealed class WindowsHost
         App = app;
         _context = new MauiContext(app.Services);
         Application = app.Services.GetRequiredService<IApplication>();
+        // As on WinUI's main thread, the application's dispatcher is this thread's, taken before another thread asks.
+        _ = ((BindableObject)Application).Dispatcher;
     }
 
     /// <summary>The app running.</summary>

@@ -52,7 +52,17 @@ public sealed partial class DesktopMainThreadWatch(
             {
                 TaskCompletionSource answered = new(TaskCreationOptions.RunContinuationsAsynchronously);
                 var posted = Stopwatch.GetTimestamp();
-                mainThread.Post(() => answered.TrySetResult());
+                try
+                {
+                    mainThread.Post(() => answered.TrySetResult());
+                }
+                catch (InvalidOperationException)
+                {
+                    // The app is still being made and has no main thread to post to yet: the next ping tries again.
+                    await Task.Delay(threshold / 2, stopping);
+                    continue;
+                }
+
                 if (await Task.WhenAny(answered.Task, Task.Delay(threshold, stopping)) != answered.Task)
                 {
                     stopping.ThrowIfCancellationRequested();
