@@ -44,16 +44,13 @@ public class UIElement
 }
 
 /// <summary>
-/// The root content is drawn in: its scale.
+/// The root content is drawn in: its scale, one physical pixel per device-independent pixel, which never changes here.
 /// </summary>
 public sealed class XamlRoot
 {
     /// <summary>Physical pixels per device-independent pixel.</summary>
-    public double RasterizationScale { get; internal set; } = 1;
+    public double RasterizationScale => 1;
 
-    /// <summary>Raised when the scale or size changes.</summary>
-    public event EventHandler? Changed;
-
-    /// <summary>Raises <see cref="Changed"/>.</summary>
-    internal void OnChanged() => Changed?.Invoke(this, EventArgs.Empty);
+    /// <summary>Raised when the scale or size changes; nothing changes them here.</summary>
+    public event EventHandler? Changed { add { } remove { } }
 }

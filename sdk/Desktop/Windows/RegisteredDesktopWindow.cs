@@ -1,4 +1,5 @@
 using Jalronor.Sdk.Desktop.Lifetime;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Jalronor.Sdk.Desktop.Windows;
 
@@ -10,11 +11,15 @@ public sealed class RegisteredDesktopWindow
     private readonly DesktopWindowRegistry _registry;
 
     /// <summary>
-    /// The window's own guards, each with what removes it from the app's guards as well.
+    /// The window's own guards, asked before it closes.
     /// </summary>
     private readonly DesktopCloseGuards _guards;
 
     private readonly Lock _gate = new();
+
+    /// <summary>
+    /// What removes each of the window's guards from the app's guards, once the window is gone.
+    /// </summary>
     private readonly List<IDisposable> _inTheApp = [];
     private int _closing;
 
@@ -24,7 +29,7 @@ public sealed class RegisteredDesktopWindow
         Id = id;
         Control = control;
         // A window's own guards only decide; the window's close is this class's, not theirs.
-        _guards = new DesktopCloseGuards(static () => { }, Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance);
+        _guards = new DesktopCloseGuards(static () => { }, NullLogger.Instance);
     }
 
     /// <summary>
@@ -42,6 +47,9 @@ public sealed class RegisteredDesktopWindow
     /// </summary>
     public bool Closing => Volatile.Read(in _closing) == 1;
 
+    /// <summary>
+    /// What the platform does to the window.
+    /// </summary>
     internal DesktopWindowControl Control { get; }
 
     /// <summary>
