@@ -20,6 +20,10 @@ internal sealed class HostedApp : IDisposable
 {
     static HostedApp()
     {
+        // The main loop blocks the test's thread, a pool thread, as a UI thread is blocked; with as few pool threads
+        // as this machine's two cores, timers and continuations would wait for the pool to grow.
+        ThreadPool.GetMinThreads(out var workers, out var completions);
+        ThreadPool.SetMinThreads(Math.Max(workers, 16), completions);
         // The stand-in programs (explorer.exe, xdg-open, powershell.exe) come first on PATH, as the README says.
         var folder = new DirectoryInfo(AppContext.BaseDirectory);
         while (!Directory.Exists(Path.Combine(folder.FullName, "stubs", "bin")))
