@@ -62,15 +62,13 @@ internal static class HostEssentials
     {
         private static string Root => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppInfo.Current.PackageName);
 
-        public string CacheDirectory => Path.Combine(Root, "Cache");
+        public string CacheDirectory => throw new NotSupportedException();
 
         public string AppDataDirectory => Path.Combine(Root, "Data");
 
-        public Task<Stream> OpenAppPackageFileAsync(string filename) =>
-            Task.FromResult<Stream>(File.OpenRead(Path.Combine(AppContext.BaseDirectory, filename)));
+        public Task<Stream> OpenAppPackageFileAsync(string filename) => throw new NotSupportedException();
 
-        public Task<bool> AppPackageFileExistsAsync(string filename) =>
-            Task.FromResult(File.Exists(Path.Combine(AppContext.BaseDirectory, filename)));
+        public Task<bool> AppPackageFileExistsAsync(string filename) => throw new NotSupportedException();
     }
 
     /// <summary>The main display the setting gives.</summary>
@@ -114,11 +112,11 @@ internal static class HostEssentials
             return Task.FromResult(started is not null);
         }
 
-        public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);
+        public Task<bool> CanOpenAsync(Uri uri) => throw new NotSupportedException();
 
         public Task<bool> OpenAsync(OpenFileRequest request) => throw new NotSupportedException();
 
-        public Task<bool> TryOpenAsync(Uri uri) => OpenAsync(uri);
+        public Task<bool> TryOpenAsync(Uri uri) => throw new NotSupportedException();
     }
 
     /// <summary>The secure storage, in this process's memory.</summary>
