@@ -1,9 +1,14 @@
 using System.Globalization;
+using Jalronor.Sdk.Desktop.DependencyInjection;
 using Jalronor.Sdk.Desktop.Lifetime;
+using Jalronor.Sdk.Desktop.Preview;
+using Microsoft.AspNetCore.Components.WebView.Maui;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using Microsoft.UI.Xaml.Controls;
 using Xunit;
 
 namespace Jalronor.Sdk.Desktop.Maui.Tests;
@@ -27,6 +32,19 @@ public sealed class StartTests
             app.Get<IConfiguration>()["DesktopUpdates:CurrentVersion"]);
         Assert.Equal("en-GB", CultureInfo.CurrentCulture.Name);
         Assert.Equal("en-GB", CultureInfo.DefaultThreadCurrentUICulture?.Name);
+    }
+
+    [Fact]
+    public void TheFirstWindowAtTheRootOpensOnTheWelcomeKeptByTheLastRun()
+    {
+        var folder = Directory.CreateTempSubdirectory("hosted-app").FullName;
+        var data = Directory.CreateDirectory(new DebugBuildAppDataFolder(folder, "Tests", "build").Path).FullName;
+        File.WriteAllText(Path.Combine(data, "last-welcome.json"), """{"Html":"<p>kept</p>","RootClasses":"dark"}""");
+        using var app = HostedApp.Start(builder => builder.Services.AddDesktopLastWelcome(), folder);
+
+        var view = app.Windows[0].Page!.GetVisualTreeDescendants().OfType<BlazorWebView>().Single();
+        var script = Assert.Single(((WebView2)view.Handler!.PlatformView!).CoreWebView2.ScriptsOnDocumentCreated);
+        Assert.Contains("\\u003Cp\\u003Ekept", script);
     }
 
     [Fact]

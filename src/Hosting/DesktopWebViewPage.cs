@@ -70,7 +70,11 @@ internal sealed class DesktopWebViewPage : ContentPage
 
     private void OpeningOnTheWelcomeKept(BlazorWebView view, string route)
     {
-        _opening.ScriptFor(route);
+        if (_opening.ScriptFor(route) is { } script)
+        {
+            // Added once the core exists, before the start page is navigated to, so it runs on the page's first document.
+            view.BlazorWebViewInitialized += (_, e) => _ = e.WebView.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(script);
+        }
     }
 
     /// <summary>

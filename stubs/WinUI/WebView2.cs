@@ -22,6 +22,16 @@ namespace Microsoft.Web.WebView2.Core
     {
         /// <summary>The core's settings.</summary>
         public CoreWebView2Settings Settings { get; } = new();
+
+        /// <summary>The scripts each new document runs first, in the order they were added.</summary>
+        public List<string> ScriptsOnDocumentCreated { get; } = [];
+
+        /// <summary>Keeps <paramref name="javaScript"/> for each new document; answers its id.</summary>
+        public Task<string> AddScriptToExecuteOnDocumentCreatedAsync(string javaScript)
+        {
+            ScriptsOnDocumentCreated.Add(javaScript);
+            return Task.FromResult($"script-{ScriptsOnDocumentCreated.Count}");
+        }
     }
 
     /// <summary>The settings of a browser core.</summary>
