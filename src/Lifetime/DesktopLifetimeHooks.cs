@@ -8,7 +8,7 @@ using Microsoft.Maui;
 namespace Jalronor.Sdk.Desktop.Maui.Lifetime;
 
 /// <summary>
-/// Where the NordeRen windows get attached or told apart, without referencing the NordeRen app
+/// Where the UIKit windows get attached or told apart, without referencing the UIKit app
 /// delegates. Only the bindings of the host touch those classes.
 /// </summary>
 internal static class DesktopLifetimeHooks
