@@ -105,16 +105,16 @@ public static class MauiAppBuilderExtensions
                     // The closing platform window is matched to a held window through its
                     // handler's platform view; a window with no handler never matches, and its
                     // close goes ahead.
-                    var versus = DesktopLifetimeHooks.Window(held =>
+                    var registered = DesktopLifetimeHooks.Window(held =>
                         ReferenceEquals(held.Handler?.PlatformView, window));
                     // A window already closing is let through, so the later close request this
                     // handler makes is not cancelled again.
-                    if (versus is not null && versus.Closing is false && versus.HasGuards)
+                    if (registered is not null && registered.Closing is false && registered.HasGuards)
                     {
                         // The close is cancelled now and asked for again later, giving the guards
                         // a chance to agree before the window goes.
                         closing.Cancel = true;
-                        DesktopLifetimeHooks.RequestCloseLater(lifetime, versus);
+                        DesktopLifetimeHooks.RequestCloseLater(lifetime, registered);
                     }
                 })));
         return builder;

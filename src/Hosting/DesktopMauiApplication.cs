@@ -90,8 +90,8 @@ public sealed class DesktopMauiApplication : Application
 
         // A window with recalled bounds goes back where it was; else it cascades from the last window, when there is one;
         // else the platform places it.
-        var remembered = recalled is { } rememberedPlace ? new Point(rememberedPlace.X, rememberedPlace.Y) : Cascaded();
-        if (remembered is { } position)
+        var place = recalled is { } rememberedPlace ? new Point(rememberedPlace.X, rememberedPlace.Y) : Cascaded();
+        if (place is { } position)
         {
             window.X = position.X;
             window.Y = position.Y;

@@ -61,7 +61,7 @@ internal sealed class DesktopWebViewPage : ContentPage
 
         // The platform WebView is adjusted once the handler is in place: a transparent background and no default context menu.
         view.HandlerChanged += ShowingThePageThrough;
-        view.BlazorWebViewInitialized += WithoutTheMenuOfContext;
+        view.BlazorWebViewInitialized += WithoutTheContextMenu;
 
         OpeningOnTheWelcomeKept(view, route);
 
@@ -139,7 +139,7 @@ internal sealed class DesktopWebViewPage : ContentPage
         }
     }
 
-    private static void WithoutTheMenuOfContext(object? sender, BlazorWebViewInitializedEventArgs e)
+    private static void WithoutTheContextMenu(object? sender, BlazorWebViewInitializedEventArgs e)
     {
         // CoreWebView2 exists only once the WebView is initialized, so the menu is turned off here
         // and not when the handler changes.
