@@ -19,17 +19,17 @@ public static class MauiAppBuilderExtensions
     /// <summary>
     /// The assembly <see cref="UseDesktopDevFlow"/> reaches on Mac Catalyst.
     /// </summary>
-    private const String DevFlowAssembly = "Jalronor.Sdk.Desktop.Maui.DevFlow";
+    private const string DevFlowAssembly = "Jalronor.Sdk.Desktop.Maui.DevFlow";
 
     /// <summary>
     /// The <c>Jalronor.Sdk.Desktop.Maui.DevFlow.DesktopDevFlow</c> that assembly holds.
     /// </summary>
-    private const String DevFlowEntryType = "Jalronor.Sdk.Desktop.Maui.DevFlow.DesktopDevFlow";
+    private const string DevFlowEntryType = "Jalronor.Sdk.Desktop.Maui.DevFlow.DesktopDevFlow";
 
     /// <summary>
     /// The method on <c>Jalronor.Sdk.Desktop.Maui.DevFlow.DesktopDevFlow</c> it is invoked through.
     /// </summary>
-    private const String DevFlowEntryMethod = "Use";
+    private const string DevFlowEntryMethod = "Use";
 
     /// <summary>
     /// Puts DevFlow on a MAUI application in a Mac Catalyst debug build. The adapter assembly is
