@@ -15,7 +15,7 @@ internal sealed class DesktopWebViewPage : ContentPage
 {
     private const string HostPage = "wwwroot/index.html";
     private const string RootSelector = "#app";
-    private Microsoft.AspNetCore.Components.WebView.Maui.BlazorWebView? _view;
+    private BlazorWebView? _view;
 
     /// <summary>How long the root gets after releasing before the page's content goes.</summary>
     private static readonly TimeSpan ScreensLetGo = TimeSpan.FromMilliseconds(500);

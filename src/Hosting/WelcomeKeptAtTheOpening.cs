@@ -1,4 +1,5 @@
 using Jalronor.Sdk.Desktop.Welcome;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Jalronor.Sdk.Desktop.Maui.Hosting;
 
@@ -19,8 +20,7 @@ internal sealed class WelcomeKeptAtTheOpening
 
     public static WelcomeKeptAtTheOpening Of(IServiceProvider services)
     {
-        return new(() => services.GetService(typeof(ILastWelcomeAtStart))
-            as ILastWelcomeAtStart);
+        return new(() => services.GetService<ILastWelcomeAtStart>());
     }
 
     public string? ScriptFor(string route)

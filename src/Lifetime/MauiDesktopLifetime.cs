@@ -261,7 +261,6 @@ public sealed partial class MauiDesktopLifetime : IDesktopLifetime, IDesktopRela
         {
             Volatile.Write(ref _ending, 1);
         }
-        var application = _app;
         if (allowed)
         {
             // An allowed answer ends the closing activity; a refusal only runs on the main thread
@@ -269,7 +268,7 @@ public sealed partial class MauiDesktopLifetime : IDesktopLifetime, IDesktopRela
             _closing.End(() =>
             {
                 LogTerminationReplied(_logger, allowed);
-                application.Reply(allowed);
+                _app.Reply(allowed);
             });
         }
         else
@@ -277,7 +276,7 @@ public sealed partial class MauiDesktopLifetime : IDesktopLifetime, IDesktopRela
             _closing.OnMainThread(() =>
             {
                 LogTerminationReplied(_logger, allowed);
-                application.Reply(allowed);
+                _app.Reply(allowed);
             });
         }
         return true;
