@@ -9,10 +9,8 @@ namespace Jalronor.Sdk.Desktop.Maui.Hosting;
 /// </summary>
 internal sealed class MauiDesktopWindow : IDesktopWindow
 {
-    public DesktopWindowChrome
-    Chrome => DesktopWindowChrome.Owned;
-    private DesktopWindowState
-    _state;
+    public DesktopWindowChrome Chrome => DesktopWindowChrome.Owned;
+    private DesktopWindowState _state;
     private Action? _minimize;
     private Action? _toggleMaximized;
     private WindowDragRegion _region = WindowDragRegion.Empty;

@@ -16,8 +16,7 @@ namespace Jalronor.Sdk.Desktop.Maui.Hosting;
 internal sealed class MauiDesktopWindows : IDesktopWindows
 {
     private readonly DesktopWindowRegistry _registry;
-    private readonly System.Threading.Lock
-    _gate = new();
+    private readonly System.Threading.Lock _gate = new();
     private readonly Dictionary<Microsoft.Maui.Controls.Window, RegisteredDesktopWindow> _held = [];
     private readonly Dictionary<Microsoft.Maui.Controls.Window, WindowBoundsWatch> _watched = [];
 

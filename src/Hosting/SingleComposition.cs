@@ -8,8 +8,7 @@ namespace Jalronor.Sdk.Desktop.Maui.Hosting;
 /// </summary>
 internal sealed class SingleComposition
 {
-    private readonly System.Threading.Lock
-    _gate = new();
+    private readonly System.Threading.Lock _gate = new();
     private readonly Func<Func<MauiApp>, Task<MauiApp>> _start;
     private Task<MauiApp>? _composed;
 

@@ -9,8 +9,7 @@ namespace Jalronor.Sdk.Desktop.Maui.Hosting;
 internal sealed class WelcomeKeptAtTheOpening
 {
     private readonly Func<ILastWelcomeAtStart?> _atStart;
-    private const string
-    TheRoot = "/";
+    private const string TheRoot = "/";
     private int _asked;
 
     public WelcomeKeptAtTheOpening(Func<ILastWelcomeAtStart?> atStart)
