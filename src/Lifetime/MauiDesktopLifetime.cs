@@ -137,8 +137,6 @@ public sealed partial class MauiDesktopLifetime : IDesktopLifetime, IDesktopRela
 
     private TerminationReply Answer()
     {
-        // From the request for the Quit on: while the pending writes still run, the platform
-        // is refused; once written, it may end now.
         if (Ending)
         {
             // While the writes run, the platform is refused; once written, or before any write
@@ -150,8 +148,6 @@ public sealed partial class MauiDesktopLifetime : IDesktopLifetime, IDesktopRela
         // the first one gets its answer later.
         if (Interlocked.CompareExchange(ref _terminationPending, 1, 0) != 0)
         {
-            // A second question while one is pending is refused right away; only the first one
-            // gets the later answer.
             return TerminationReply.Cancel;
         }
 
@@ -217,8 +213,6 @@ public sealed partial class MauiDesktopLifetime : IDesktopLifetime, IDesktopRela
             {
                 LogGuardsDecided(_logger, decided);
 
-                // A throwing guard decides nothing: cancel, and the pending termination is
-                // answered, or no other question could be asked again.
                 if (!decided)
                 {
                     // A throwing or refusing guard must still clear the pending flag and answer
