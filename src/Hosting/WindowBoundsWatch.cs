@@ -4,11 +4,11 @@ using Microsoft.Maui.Dispatching;
 namespace Jalronor.Sdk.Desktop.Maui.Hosting;
 
 /// <summary>
-/// Reports a window's settled bounds after it has STOPPED CHANGING, the one instant the size or the position is
+/// Reports a window's settled bounds after it has stopped changing, the one instant the size or the position is
 /// known while both are whole.
 /// </summary>
 /// <remarks>
-/// The bounds land in two SEPARATE notifications that arrive in either order, and never move together, so neither is
+/// The bounds land in two separate notifications that arrive in either order, and never move together, so neither is
 /// read while the other is still in flight, and the size is not read while the user is still dragging it.
 /// </remarks>
 internal sealed class WindowBoundsWatch(IDispatcher dispatcher, Func<DesktopWindowBounds> read, Action<DesktopWindowBounds> placed, Action<DesktopWindowBounds> moved)

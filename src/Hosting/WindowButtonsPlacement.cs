@@ -12,19 +12,18 @@ internal sealed class WindowButtonsPlacement
     private DesktopWindowState? _state;
 
     /// <summary>
-    /// Whether the next report is GIVEN, where <c>standWherePlaced</c> is the port standing where it was last placed,
+    /// Whether the next report is given, where <c>standWherePlaced</c> is the port standing where it was last placed,
     /// which is what makes yet another identical report free.
     /// </summary>
     /// <param name="barHeight">The bar's height in dips.</param>
-    /// <param name="state">How the window stands, a minimised one having NO rectangle to read.</param>
-    /// <param name="standWherePlaced">Whether the port is standing WHERE it was last placed.</param>
+    /// <param name="state">How the window stands, a minimised one having no rectangle to read.</param>
+    /// <param name="standWherePlaced">Whether the port is standing where it was last placed.</param>
     public bool Needs(double barHeight, DesktopWindowState state, bool standWherePlaced)
     {
         // A minimised window is never reported, and recording its state makes the next restore
         // differ from the last report, so it is always reported again.
         if (state == DesktopWindowState.Minimized)
         {
-            // Nothing to place while minimised; recording the state makes the restore report afresh.
             _state = state;
             return false;
         }
