@@ -67,7 +67,7 @@ internal static class WindowBackdrop
         }
     }
 
-    /// <summary>Gives the page his surface, one colour for light and one for dark, following the window's theme.</summary>
+    /// <summary>Gives the page its surface, one colour for light and one for dark, following the window's theme.</summary>
     public static void Paint(Page page)
         => page.SetAppThemeColor(VisualElement.BackgroundColorProperty, Surface(AppTheme.Light), Surface(AppTheme.Dark));
 

@@ -12,7 +12,7 @@ namespace Jalronor.Sdk.Desktop.Maui.Hosting;
 /// </remarks>
 internal sealed class WindowSizesReading(DesktopWindowSizes sizes) : IDesktopStartupWork
 {
-    /// <summary>The window's root territory.</summary>
+    /// <summary>The root route.</summary>
     private const string TheRoot = "/";
 
     public Task RunAsync(CancellationToken cancellationToken)
